@@ -1,0 +1,6 @@
+namespace NyxUpdate
+{
+    public class ConnectionSettings
+    {
+    }
+}
