@@ -33,15 +33,15 @@ namespace NyxUpdate
                     // c# keytyp Unicode = 2 byte
                     // string.length 16, aber keytyp Unicode --> 32 byte
 
-                    int keyLenght = 16;
+                    int keyLength = 16;
 
-                    if (key.Length > keyLenght)
+                    if (key.Length > keyLength)
                     {
-                            key = key.Substring(0, keyLenght);
+                            key = key.Substring(0, keyLength);
                     }
-                    else if (key.Length < keyLenght)
+                    else if (key.Length < keyLength)
                     {
-                            key = key.PadRight(keyLenght, '#');
+                            key = key.PadRight(keyLength, '#');
                     }
 
                     return Encoding.Unicode.GetBytes(key);
@@ -106,11 +106,11 @@ namespace NyxUpdate
                     return encstr;
             }
 
-            public bool DecryptString(string input, ref string encstr)
+            public bool DecryptString(string input, ref string decrypted)
             {
                     if (input.Length == 0)
                     {
-                            encstr = "";
+                            decrypted = "";
                             return true;
                     }
 
@@ -132,11 +132,11 @@ namespace NyxUpdate
                             cs = new CryptoStream(ms, rij.CreateDecryptor(), CryptoStreamMode.Read);
                             byte[] byteList = new byte[data.Length];
                             cs.Read(byteList, 0, byteList.Length);
-                            encstr = Encoding.Unicode.GetString(byteList).Replace("\0", "");
+                            decrypted = Encoding.Unicode.GetString(byteList).Replace("\0", "");
                     }
                     catch (System.FormatException)
                     {
-                            encstr = "";
+                            decrypted = "";
                     }
                     catch (System.Security.Cryptography.CryptographicException e)
                     {
