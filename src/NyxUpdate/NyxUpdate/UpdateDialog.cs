@@ -152,13 +152,13 @@ namespace NyxUpdate
         }
         private bool CreateBackup()
         {
-                string source = UpdateMain.Nyxpath + "\\update\\backup";
+                string backupPath = UpdateMain.Nyxpath + "\\update\\backup";
 
-                if (Directory.Exists(source))
+                if (Directory.Exists(backupPath))
                 {
                         try
                         {
-                                Directory.Delete(source, true);
+                                Directory.Delete(backupPath, true);
                         }
                         catch (Exception e)
                         {
@@ -168,7 +168,7 @@ namespace NyxUpdate
                 }
                 try
                 {
-                        Directory.CreateDirectory(source);
+                        Directory.CreateDirectory(backupPath);
                 }
                 catch (Exception ex)
                 {
@@ -182,19 +182,17 @@ namespace NyxUpdate
 
                         foreach (DirectoryInfo dir in di.GetDirectories())
                         {
-                                Directory.CreateDirectory(source + "\\" + dir.Name);
+                                Directory.CreateDirectory(backupPath + "\\" + dir.Name);
 
-                                DirectoryInfo di2 = new DirectoryInfo(UpdateMain.Nyxpath + "\\" + dir.Name);
-
-                                foreach (FileInfo fi2 in di2.GetFiles())
+                                foreach (FileInfo fi2 in dir.GetFiles())
                                 {
-                                        fi2.CopyTo(source + "\\" + dir.Name + "\\" + fi2.Name);
+                                        fi2.CopyTo(backupPath + "\\" + dir.Name + "\\" + fi2.Name);
                                 }
                         }
 
                         foreach (FileInfo fi in di.GetFiles())
                         {
-                                fi.CopyTo(source + "\\" + fi.Name);
+                                fi.CopyTo(backupPath + "\\" + fi.Name);
                         }
 
                         return true;
