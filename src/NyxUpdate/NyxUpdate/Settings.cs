@@ -25,8 +25,7 @@ namespace NyxUpdate
 
             if (!File.Exists("NyxUpdate.xml"))
             {
-                    ConnectionSettings decon = new ConnectionSettings();
-                    Settings.Serialize(decon);
+                    Settings.Serialize(new ConnectionSettings());
             }
 
             XmlSerializer serializer = new XmlSerializer(typeof(ConnectionSettings));
